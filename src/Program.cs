@@ -8,8 +8,11 @@ class Program
         var builder = WebApplication.CreateBuilder(args);
 
         // ✅ Configurar la conexión SQL Server con EF Core
+        // SQLite sustituye a SQL Server cuando "UsarSqlite" está activo (appsettings.Development.json)
         builder.Services.AddDbContext<AppDbContext>(options =>
-            options.UseSqlServer(
+            _ = builder.Configuration.GetValue<bool>("UsarSqlite")
+            ? options.UseSqlite(builder.Configuration.GetConnectionString("PerfumeriaConnection"))
+            : options.UseSqlServer(
                 builder.Configuration.GetConnectionString("PerfumeriaConnection")
             ),
             ServiceLifetime.Scoped, ServiceLifetime.Scoped
@@ -22,6 +25,12 @@ class Program
         builder.Services.AddHttpContextAccessor();
 
 var app = builder.Build();
+
+// Crea el esquema y los datos fijos si la base no existe
+using (var scope = app.Services.CreateScope())
+{
+    scope.ServiceProvider.GetRequiredService<AppDbContext>().Database.EnsureCreated();
+}
 
 if (!app.Environment.IsDevelopment())
 {
