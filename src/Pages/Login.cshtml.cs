@@ -1,8 +1,10 @@
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.RazorPages;
 using Microsoft.EntityFrameworkCore;
 using Perfumeria.Data;
+using Perfumeria.Models;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -45,7 +47,7 @@ namespace Perfumeria.Pages
                 return Page();
             }
 
-            if (usuario.Contraseña != Contraseña)
+            if (!ContraseñaValida(usuario))
             {
                 ModelState.AddModelError("Contraseña", "La contraseña es incorrecta.");
                 return Page();
@@ -75,6 +77,24 @@ namespace Perfumeria.Pages
             }
 
             return Page();
+        }
+
+        // Los clientes guardan la contraseña tal cual; los administradores, cifrada con PasswordHasher
+        private bool ContraseñaValida(Usuario usuario)
+        {
+            if (usuario.Contraseña == Contraseña)
+            {
+                return true;
+            }
+
+            try
+            {
+                return new PasswordHasher<Usuario>().VerifyHashedPassword(usuario, usuario.Contraseña, Contraseña) != PasswordVerificationResult.Failed;
+            }
+            catch (FormatException)
+            {
+                return false; // Una contraseña guardada en texto plano no es un hash válido
+            }
         }
     }
 }
