@@ -1,4 +1,5 @@
 using System.Net;
+using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -34,23 +35,55 @@ namespace Perfumeria.Tests
             return await Texto(respuesta);
         }
 
-        // Abre la página, toma su token antiforgery y envía el formulario al handler
+        // Abre la página, toma su token antiforgery y envía el formulario al handler como lo haría un navegador
         public static async Task<HttpResponseMessage> Enviar(HttpClient cliente, string url, string? handler,
             Dictionary<string, string> campos, string? archivo = null)
         {
             var html = await cliente.GetStringAsync(url);
-            var token = Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
-            var formulario = new MultipartFormDataContent { { new StringContent(token), "__RequestVerificationToken" } };
+            campos["__RequestVerificationToken"] = Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+            var formulario = new MultipartFormDataContent { HeaderEncodingSelector = (_, _) => Encoding.UTF8 };
             foreach (var campo in campos)
             {
-                formulario.Add(new StringContent(campo.Value), campo.Key);
+                var parte = new StringContent(campo.Value);
+                parte.Headers.Add("Content-Disposition", $"form-data; name=\"{campo.Key}\"");
+                formulario.Add(parte);
             }
             if (archivo != null)
             {
-                formulario.Add(new ByteArrayContent(new byte[] { 1, 2, 3 }), archivo, "foto.png");
+                formulario.Add(new ByteArrayContent(new byte[] { 137, 80, 78, 71 }), archivo, "foto.png");
             }
-            var destino = handler == null ? url : url + (url.Contains('?') ? "&" : "?") + "handler=" + handler;
+            var destino = handler == null ? url : url + (url.Contains('?') ? "&" : "?") + "handler=" + Uri.EscapeDataString(handler);
             return await cliente.PostAsync(destino, formulario);
+        }
+
+        // Un navegador que no sigue las redirecciones, para ver a dónde lleva cada respuesta
+        public HttpClient Navegador()
+        {
+            return CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+        }
+
+        public static string Destino(HttpResponseMessage respuesta)
+        {
+            Assert.Equal(HttpStatusCode.Redirect, respuesta.StatusCode);
+            return respuesta.Headers.Location!.OriginalString;
+        }
+
+        public static Task<HttpResponseMessage> IniciarSesion(HttpClient cliente, string correo, string contraseña)
+        {
+            return Enviar(cliente, "/Login", "IniciarSesion", new() { ["Correo"] = correo, ["Contraseña"] = contraseña });
+        }
+
+        // Un cliente registrado en /Registro y con sesión iniciada
+        public async Task<HttpClient> Cliente(string correo)
+        {
+            var cliente = Navegador();
+            await Enviar(cliente, "/Registro", "Registrar", new()
+            {
+                ["Nombre"] = "Ana", ["Apellido_P"] = "López", ["Correo"] = correo, ["Telefono"] = "(333) 123-4567",
+                ["Contraseña"] = "contraseña123", ["ConfirmarContraseña"] = "contraseña123"
+            });
+            Assert.Equal("/Home_Usuario", Destino(await IniciarSesion(cliente, correo, "contraseña123")));
+            return cliente;
         }
     }
 }
