@@ -21,6 +21,7 @@ namespace Perfumeria.Pages
         public List<Aromas> Aromas { get; set; } = new List<Aromas>();
         public List<Envase> Envases { get; set; } = new List<Envase>();
         public List<Tamaño> Tamaños { get; set; } = new List<Tamaño>();
+        public List<Clasificacion> Clasificaciones { get; set; } = new List<Clasificacion>();
 
         public InventarioModel(AppDbContext context)
         {
@@ -34,9 +35,11 @@ namespace Perfumeria.Pages
             Aromas = await _context.Aroma.ToListAsync();
             Envases = await _context.Envases.ToListAsync();
             Tamaños = await _context.Tamaño.ToListAsync();
+            Clasificaciones = await _context.Clasificaciones.ToListAsync();
+            Productos = await _context.Productos.ToListAsync();
         }
 
-        public async Task<IActionResult> OnPostAgregarAsync(IFormFile ImagenArchivo, string Nombre_Producto, string Descripcion, decimal Precio, int Stock, int ID_Marca, int ID_Aroma, int ID_Envase, int ID_Tamaño)
+        public async Task<IActionResult> OnPostAgregarAsync(IFormFile ImagenArchivo, string Nombre_Producto, string Descripcion, decimal Precio, int Stock, int ID_Marca, int ID_Aroma, int ID_Envase, int ID_Tamaño, int ID_Clasificacion)
         {
             byte[]? imgBytes = null;
             if (ImagenArchivo != null && ImagenArchivo.Length > 0)
@@ -58,6 +61,7 @@ namespace Perfumeria.Pages
                 ID_Aroma = ID_Aroma,
                 ID_Envase = ID_Envase,
                 ID_Tamaño = ID_Tamaño,
+                ID_Clasificacion = ID_Clasificacion,
                 Imagen = imgBytes
             };
 
