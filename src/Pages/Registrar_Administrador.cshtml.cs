@@ -23,13 +23,13 @@ namespace Perfumeria.Pages
 
         [BindProperty][Required] public string NombreRegistro { get; set; }
         [BindProperty][Required] public string Apellido_PRegistro { get; set; }
-        [BindProperty] public string Apellido_MRegistro { get; set; }
+        [BindProperty] public string? Apellido_MRegistro { get; set; }
         [BindProperty][Required][EmailAddress] public string CorreoRegistro { get; set; }
         [BindProperty][Required] public string TelefonoRegistro { get; set; }
         [BindProperty][Required] public string ContraseñaRegistro { get; set; }
         [BindProperty][Required][Compare("ContraseñaRegistro", ErrorMessage = "Las contraseñas no coinciden.")]
         public string ConfirmarContraseña { get; set; }
-        [BindProperty] public IFormFile ImagenRegistro { get; set; }
+        [BindProperty] public IFormFile? ImagenRegistro { get; set; }
 
         public async Task<IActionResult> OnPostAsync()
         {
