@@ -85,5 +85,18 @@ namespace Perfumeria.Tests
             Assert.Equal("/Home_Usuario", Destino(await IniciarSesion(cliente, correo, "contraseña123")));
             return cliente;
         }
+
+        // Un administrador registrado en /Registrar_Administrador y con sesión iniciada
+        public async Task<HttpClient> Administrador(string correo)
+        {
+            var administrador = Navegador();
+            Assert.Equal("/Home_Administrador", Destino(await Enviar(administrador, "/Registrar_Administrador", null, new()
+            {
+                ["NombreRegistro"] = "Carla", ["Apellido_PRegistro"] = "Ruiz", ["CorreoRegistro"] = correo, ["TelefonoRegistro"] = "3331234567",
+                ["ContraseñaRegistro"] = "clave-de-admin", ["ConfirmarContraseña"] = "clave-de-admin"
+            })));
+            Assert.Equal("/Home_Administrador", Destino(await IniciarSesion(administrador, correo, "clave-de-admin")));
+            return administrador;
+        }
     }
 }
