@@ -47,7 +47,7 @@ namespace Perfumeria.Pages
 
             if (string.IsNullOrWhiteSpace(Query))
             {
-                Productos = new List<Producto>();
+                return; // Sin búsqueda se quedan los productos de la categoría
             }
 
             Productos = await _context.Productos
