@@ -142,6 +142,7 @@ namespace Perfumeria.Pages
 
             _context.Domicilio.Add(domicilio);
             _context.SaveChanges();
+            HttpContext.Session.SetInt32("ID_DomicilioSeleccionado", domicilio.Id_Domicilio);
 
             return RedirectToPage("/VerCarrito", new { parte = "3" });
         }
