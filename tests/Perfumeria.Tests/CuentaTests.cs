@@ -50,16 +50,7 @@ namespace Perfumeria.Tests
         }
 
         [Fact]
-        public async Task Login_lleva_al_cliente_a_su_inicio()
-        {
-            await _sitio.Cliente("entra@correo.mx");
-            var navegador = _sitio.Navegador();
-
-            Assert.Equal("/Home_Usuario", Sitio.Destino(await Sitio.IniciarSesion(navegador, "entra@correo.mx", "contraseña123")));
-        }
-
-        [Fact]
-        public async Task Login_muestra_sus_mensajes()
+        public async Task Login_lleva_al_cliente_a_su_inicio_o_muestra_sus_mensajes()
         {
             await _sitio.Cliente("mensajes@correo.mx");
             var navegador = _sitio.Navegador();
@@ -69,6 +60,7 @@ namespace Perfumeria.Tests
             // Una contraseña guardada en texto plano no es un hash: se rechaza con su mensaje, sin excepción
             Assert.Contains("La contraseña es incorrecta.", await Sitio.Texto(await Sitio.IniciarSesion(navegador, "mensajes@correo.mx", "otra-contraseña")));
             Assert.Contains("La contraseña es incorrecta.", await Sitio.Texto(await Sitio.IniciarSesion(navegador, "mensajes@correo.mx", "YWJjZGVmZ2hpamts")));
+            Assert.Equal("/Home_Usuario", Sitio.Destino(await Sitio.IniciarSesion(navegador, "mensajes@correo.mx", "contraseña123")));
         }
 
         [Fact]
