@@ -47,7 +47,7 @@ namespace Perfumeria.Pages
                 return Page();
             }
 
-            if (!ContraseñaValida(usuario))
+            if (!ContraseñaValida(usuario, Contraseña))
             {
                 ModelState.AddModelError("Contraseña", "La contraseña es incorrecta.");
                 return Page();
@@ -79,17 +79,17 @@ namespace Perfumeria.Pages
             return Page();
         }
 
-        // Los clientes guardan la contraseña tal cual; los administradores, cifrada con PasswordHasher
-        private bool ContraseñaValida(Usuario usuario)
+        // Las contraseñas se guardan cifradas con PasswordHasher; las de cuentas anteriores, tal cual
+        public static bool ContraseñaValida(Usuario usuario, string contraseña)
         {
-            if (usuario.Contraseña == Contraseña)
+            if (usuario.Contraseña == contraseña)
             {
                 return true;
             }
 
             try
             {
-                return new PasswordHasher<Usuario>().VerifyHashedPassword(usuario, usuario.Contraseña, Contraseña) != PasswordVerificationResult.Failed;
+                return new PasswordHasher<Usuario>().VerifyHashedPassword(usuario, usuario.Contraseña, contraseña) != PasswordVerificationResult.Failed;
             }
             catch (FormatException)
             {

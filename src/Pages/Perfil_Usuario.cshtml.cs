@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.RazorPages;
 using Microsoft.AspNetCore.Mvc.Rendering;
@@ -102,7 +103,7 @@ namespace Perfumeria.Pages
             }
 
             // ✅ VALIDAR CONTRASEÑA ACTUAL REAL
-            if (usuario.Contraseña != ContraseñaActual)
+            if (!LoginModel.ContraseñaValida(usuario, ContraseñaActual))
             {
                 ModelState.AddModelError(string.Empty, "La contraseña actual no es válida.");
                 return Page();
@@ -120,7 +121,7 @@ namespace Perfumeria.Pages
                 return Page();
             }
 
-            usuario.Contraseña = NuevaContraseña;
+            usuario.Contraseña = new PasswordHasher<Usuario>().HashPassword(usuario, NuevaContraseña);
             _context.SaveChanges();
 
             TempData["Mensaje"] = "Contraseña actualizada correctamente.";

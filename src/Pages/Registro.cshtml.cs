@@ -66,10 +66,10 @@ namespace Perfumeria.Pages
                 Apellido_M = Apellido_M,
                 Correo = Correo,
                 Telefono = Telefono,
-                Contraseña = Contraseña,
                 ID_Rol = 1,
                 ImagenPerfil = "/imagenes/usuario.png",  // Imagen predeterminada
             };
+            nuevoUsuario.Contraseña = new PasswordHasher<Usuario>().HashPassword(nuevoUsuario, Contraseña);
 
             _context.Usuarios.Add(nuevoUsuario);
             await _context.SaveChangesAsync();

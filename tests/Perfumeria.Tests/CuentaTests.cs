@@ -27,6 +27,7 @@ namespace Perfumeria.Tests
                 Registro("luis@correo.mx", "(333) 123-4567", "contraseña123", "contraseña123"));
 
             Assert.Equal("/Login", Sitio.Destino(respuesta));
+            Assert.NotEqual("contraseña123", _sitio.ContraseñaGuardada("luis@correo.mx"));
             Assert.Equal("/Home_Usuario", Sitio.Destino(await Sitio.IniciarSesion(navegador, "luis@correo.mx", "contraseña123")));
             Assert.Contains("Hola, Luis Pérez", await Sitio.Ver(navegador, "/Home_Usuario"));
         }
@@ -57,7 +58,7 @@ namespace Perfumeria.Tests
 
             Assert.Contains("El correo y la contraseña son obligatorios.", await Sitio.Texto(await Sitio.IniciarSesion(navegador, "", "")));
             Assert.Contains("El correo no está registrado.", await Sitio.Texto(await Sitio.IniciarSesion(navegador, "nadie@correo.mx", "x")));
-            // Una contraseña guardada en texto plano no es un hash: se rechaza con su mensaje, sin excepción
+            // Otra contraseña, aunque tenga forma de hash, se rechaza con su mensaje
             Assert.Contains("La contraseña es incorrecta.", await Sitio.Texto(await Sitio.IniciarSesion(navegador, "mensajes@correo.mx", "otra-contraseña")));
             Assert.Contains("La contraseña es incorrecta.", await Sitio.Texto(await Sitio.IniciarSesion(navegador, "mensajes@correo.mx", "YWJjZGVmZ2hpamts")));
             Assert.Equal("/Home_Usuario", Sitio.Destino(await Sitio.IniciarSesion(navegador, "mensajes@correo.mx", "contraseña123")));
@@ -114,6 +115,7 @@ namespace Perfumeria.Tests
 
             Assert.Equal("/Perfil_Usuario", Sitio.Destino(respuesta));
             Assert.Contains("Contraseña actualizada correctamente.", await Sitio.Ver(cliente, "/Perfil_Usuario"));
+            Assert.NotEqual("nueva-contraseña", _sitio.ContraseñaGuardada("clave@correo.mx"));
             Assert.Equal("/Home_Usuario", Sitio.Destino(await Sitio.IniciarSesion(_sitio.Navegador(), "clave@correo.mx", "nueva-contraseña")));
         }
 

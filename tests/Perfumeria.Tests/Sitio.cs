@@ -4,6 +4,8 @@ using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Perfumeria.Data;
 using Perfumeria.Pages;
 
 namespace Perfumeria.Tests
@@ -54,6 +56,13 @@ namespace Perfumeria.Tests
             }
             var destino = handler == null ? url : url + (url.Contains('?') ? "&" : "?") + "handler=" + Uri.EscapeDataString(handler);
             return await cliente.PostAsync(destino, formulario);
+        }
+
+        // La contraseña tal como quedó en la base
+        public string ContraseñaGuardada(string correo)
+        {
+            using var alcance = Services.CreateScope();
+            return alcance.ServiceProvider.GetRequiredService<AppDbContext>().Usuarios.Single(u => u.Correo == correo).Contraseña;
         }
 
         // Un navegador que no sigue las redirecciones, para ver a dónde lleva cada respuesta
