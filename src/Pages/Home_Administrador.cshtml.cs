@@ -193,6 +193,12 @@ using (var stream = new FileStream(ruta, FileMode.Create))
 
         public async Task<IActionResult> OnPostRegistrarAsync()
         {
+            // Solo un administrador registra a otro; el primero se registra sin sesión
+            if (HttpContext.Session.GetInt32("ID_Rol") != 2 && await _context.Usuarios.AnyAsync(u => u.ID_Rol == 2))
+            {
+                return RedirectToPage("/Login");
+            }
+
             if (!ModelState.IsValid)
             {
                 // Si el modelo no es válido (falta alguna validación [Required]), regresa la página.

@@ -41,6 +41,10 @@ namespace Perfumeria.Pages
 
         public async Task<IActionResult> OnPostAgregarAsync(IFormFile ImagenArchivo, string Nombre_Producto, string Descripcion, decimal Precio, int Stock, int ID_Marca, int ID_Aroma, int ID_Envase, int ID_Tamaño, int ID_Clasificacion)
         {
+            if (HttpContext.Session.GetInt32("ID_Rol") != 2)
+            {
+                return RedirectToPage("/Login"); // Solo un administrador cambia el inventario
+            }
             byte[]? imgBytes = null;
             if (ImagenArchivo != null && ImagenArchivo.Length > 0)
             {
@@ -72,6 +76,10 @@ namespace Perfumeria.Pages
 
         public async Task<IActionResult> OnPostEliminarAsync(int ID_Producto)
         {
+            if (HttpContext.Session.GetInt32("ID_Rol") != 2)
+            {
+                return RedirectToPage("/Login"); // Solo un administrador cambia el inventario
+            }
             var productoEliminar = await _context.Productos.FindAsync(ID_Producto);
             if (productoEliminar != null)
             {

@@ -33,6 +33,8 @@ namespace Perfumeria.Pages
 
         public async Task<IActionResult> OnPostAsync()
         {
+            // Solo un administrador registra a otro; el primero se registra sin sesión
+            if (HttpContext.Session.GetInt32("ID_Rol") != 2 && await _context.Usuarios.AnyAsync(u => u.ID_Rol == 2)) return RedirectToPage("/Login");
             if (!ModelState.IsValid) return Page();
 
             var existe = await _context.Usuarios.FirstOrDefaultAsync(u => u.Correo == CorreoRegistro);

@@ -23,23 +23,25 @@ namespace Perfumeria.Tests
         [Fact]
         public async Task Registrar_Administrador_sin_segundo_apellido_ni_foto_y_luego_inicia_sesion()
         {
+            var administrador = await _sitio.Administrador("alta@perfumeria.mx");
             var navegador = _sitio.Navegador();
 
-            var respuesta = await Sitio.Enviar(navegador, "/Registrar_Administrador", null, Administrador("raul@perfumeria.mx", "clave-de-admin", "clave-de-admin"));
+            // Sin la sesión de un administrador no se registra a otro
+            Assert.Equal("/Login", Sitio.Destino(await Sitio.Enviar(navegador, "/Registrar_Administrador", null, Administrador("intruso@perfumeria.mx", "clave-de-admin", "clave-de-admin"))));
+            Assert.Contains("El correo no está registrado.", await Sitio.Texto(await Sitio.IniciarSesion(navegador, "intruso@perfumeria.mx", "clave-de-admin")));
+            var respuesta = await Sitio.Enviar(administrador, "/Registrar_Administrador", null, Administrador("raul@perfumeria.mx", "clave-de-admin", "clave-de-admin"));
 
             Assert.Equal("/Home_Administrador", Sitio.Destino(respuesta));
+            Assert.Matches("<ul>\\s*<li>Administrador registrado: Raúl Soto</li>", await Sitio.Ver(administrador, "/Home_Administrador"));
             Assert.Equal("/Home_Administrador", Sitio.Destino(await Sitio.IniciarSesion(navegador, "raul@perfumeria.mx", "clave-de-admin")));
-            var inicio = await Sitio.Ver(navegador, "/Home_Administrador");
-            Assert.Contains("Bienvenido, Raúl Soto", inicio);
-            Assert.Matches("<ul>\\s*<li>Administrador registrado: Raúl Soto</li>", inicio);
+            Assert.Contains("Bienvenido, Raúl Soto", await Sitio.Ver(navegador, "/Home_Administrador"));
             Assert.Contains("La contraseña es incorrecta.", await Sitio.Texto(await Sitio.IniciarSesion(_sitio.Navegador(), "raul@perfumeria.mx", "otra-clave")));
         }
 
         [Fact]
         public async Task Registrar_Administrador_muestra_sus_mensajes()
         {
-            await _sitio.Administrador("tomado@perfumeria.mx");
-            var navegador = _sitio.Navegador();
+            var navegador = await _sitio.Administrador("tomado@perfumeria.mx");
 
             var vacio = await Sitio.Texto(await Sitio.Enviar(navegador, "/Registrar_Administrador", null, new()));
             var malos = await Sitio.Texto(await Sitio.Enviar(navegador, "/Registrar_Administrador", null, Administrador("sin-arroba", "clave-de-admin", "otra")));
@@ -137,6 +139,10 @@ namespace Perfumeria.Tests
             Assert.Contains("<h3>Rosa Eterna</h3>", await Sitio.Ver(administrador, $"/ProductosCategoria?categoriaId={categoria}"));
 
             var id = Regex.Match(inventario, "Rosa Eterna</td>[\\s\\S]*?name=\"ID_Producto\" value=\"(\\d+)\"").Groups[1].Value;
+            var anonimo = _sitio.Navegador();
+            Assert.Equal("/Login", Sitio.Destino(await Sitio.Enviar(anonimo, "/Inventario", "Eliminar", new() { ["ID_Producto"] = id })));
+            Assert.Equal("/Login", Sitio.Destino(await Sitio.Enviar(anonimo, "/Inventario", "Agregar", new() { ["Nombre_Producto"] = "Pirata" })));
+            Assert.Contains("Rosa Eterna", await Sitio.Ver(administrador, "/Inventario"));
             await Sitio.Enviar(administrador, "/Inventario", "Eliminar", new() { ["ID_Producto"] = id });
             Assert.DoesNotContain("Rosa Eterna", await Sitio.Ver(administrador, "/Inventario"));
         }

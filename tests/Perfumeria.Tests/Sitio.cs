@@ -95,16 +95,19 @@ namespace Perfumeria.Tests
             return cliente;
         }
 
-        // Un administrador registrado en /Registrar_Administrador y con sesión iniciada
+        private HttpClient? _primerAdministrador;
+
+        // Un administrador registrado en /Registrar_Administrador por el primero (que se registra sin sesión) y con sesión iniciada
         public async Task<HttpClient> Administrador(string correo)
         {
             var administrador = Navegador();
-            Assert.Equal("/Home_Administrador", Destino(await Enviar(administrador, "/Registrar_Administrador", null, new()
+            Assert.Equal("/Home_Administrador", Destino(await Enviar(_primerAdministrador ?? administrador, "/Registrar_Administrador", null, new()
             {
                 ["NombreRegistro"] = "Carla", ["Apellido_PRegistro"] = "Ruiz", ["CorreoRegistro"] = correo, ["TelefonoRegistro"] = "3331234567",
                 ["ContraseñaRegistro"] = "clave-de-admin", ["ConfirmarContraseña"] = "clave-de-admin"
             })));
             Assert.Equal("/Home_Administrador", Destino(await IniciarSesion(administrador, correo, "clave-de-admin")));
+            _primerAdministrador ??= administrador;
             return administrador;
         }
     }
