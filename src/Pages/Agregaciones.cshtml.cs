@@ -149,7 +149,8 @@ namespace Perfumeria.Pages
         }
          private async Task<string?> GuardarImagenAsync(IFormFile imagen)
         {
-            if (imagen == null || imagen.Length == 0)
+            // Solo imágenes: un .html o .svg en wwwroot se serviría como contenido activo
+            if (imagen == null || imagen.Length == 0 || Path.GetExtension(imagen.FileName).ToLowerInvariant() is not (".jpg" or ".jpeg" or ".png" or ".gif" or ".webp"))
                 return null;
 
             var nombreArchivo = Guid.NewGuid().ToString() + Path.GetExtension(imagen.FileName);

@@ -55,7 +55,8 @@ namespace Perfumeria.Pages
             usuarioBD.Correo = UsuarioActual.Correo;
             usuarioBD.Telefono = UsuarioActual.Telefono;
 
-            if (ImagenPerfil != null && ImagenPerfil.Length > 0)
+            // Solo imágenes: un .html o .svg en wwwroot se serviría como contenido activo
+            if (ImagenPerfil != null && ImagenPerfil.Length > 0 && Path.GetExtension(ImagenPerfil.FileName).ToLowerInvariant() is (".jpg" or ".jpeg" or ".png" or ".gif" or ".webp"))
             {
                 string nombreArchivo = Guid.NewGuid().ToString() + Path.GetExtension(ImagenPerfil.FileName);
                 string rutaGuardado = Path.Combine("wwwroot/img", nombreArchivo);

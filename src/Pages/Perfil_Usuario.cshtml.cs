@@ -282,10 +282,10 @@ namespace Perfumeria.Pages
                 usuario.Telefono = Telefono;
             }
 
-            // Procesar imagen si viene
-            if (Foto != null)
+            // Procesar imagen si viene (solo imágenes, con un nombre nuevo que no pise la de otro usuario)
+            if (Foto != null && Path.GetExtension(Foto.FileName).ToLowerInvariant() is (".jpg" or ".jpeg" or ".png" or ".gif" or ".webp"))
             {
-                var fileName = Path.GetFileName(Foto.FileName);
+                var fileName = Guid.NewGuid().ToString() + Path.GetExtension(Foto.FileName);
                 var folder = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "imagenes");
 
                 if (!Directory.Exists(folder))

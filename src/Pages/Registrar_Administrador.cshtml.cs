@@ -45,7 +45,8 @@ namespace Perfumeria.Pages
             }
 
             string ruta = null;
-            if (ImagenRegistro != null && ImagenRegistro.Length > 0)
+            // Solo imágenes: un .html o .svg en wwwroot se serviría como contenido activo
+            if (ImagenRegistro != null && ImagenRegistro.Length > 0 && Path.GetExtension(ImagenRegistro.FileName).ToLowerInvariant() is (".jpg" or ".jpeg" or ".png" or ".gif" or ".webp"))
             {
                 var nombreArchivo = Guid.NewGuid().ToString() + Path.GetExtension(ImagenRegistro.FileName);
                 var rutaCompleta = Path.Combine("wwwroot/img", nombreArchivo);

@@ -29,12 +29,14 @@ namespace Perfumeria.Tests
             // Sin la sesión de un administrador no se registra a otro
             Assert.Equal("/Login", Sitio.Destino(await Sitio.Enviar(navegador, "/Registrar_Administrador", null, Administrador("intruso@perfumeria.mx", "clave-de-admin", "clave-de-admin"))));
             Assert.Contains("El correo no está registrado.", await Sitio.Texto(await Sitio.IniciarSesion(navegador, "intruso@perfumeria.mx", "clave-de-admin")));
-            var respuesta = await Sitio.Enviar(administrador, "/Registrar_Administrador", null, Administrador("raul@perfumeria.mx", "clave-de-admin", "clave-de-admin"));
+            var respuesta = await Sitio.Enviar(administrador, "/Registrar_Administrador", null, Administrador("raul@perfumeria.mx", "clave-de-admin", "clave-de-admin"), archivo: "ImagenRegistro", nombreArchivo: "malo.html");
 
             Assert.Equal("/Home_Administrador", Sitio.Destino(respuesta));
             Assert.Matches("<ul>\\s*<li>Administrador registrado: Raúl Soto</li>", await Sitio.Ver(administrador, "/Home_Administrador"));
             Assert.Equal("/Home_Administrador", Sitio.Destino(await Sitio.IniciarSesion(navegador, "raul@perfumeria.mx", "clave-de-admin")));
-            Assert.Contains("Bienvenido, Raúl Soto", await Sitio.Ver(navegador, "/Home_Administrador"));
+            var inicio = await Sitio.Ver(navegador, "/Home_Administrador");
+            Assert.Contains("Bienvenido, Raúl Soto", inicio);
+            Assert.DoesNotContain("Foto del administrador", inicio);
             Assert.Contains("La contraseña es incorrecta.", await Sitio.Texto(await Sitio.IniciarSesion(_sitio.Navegador(), "raul@perfumeria.mx", "otra-clave")));
         }
 
@@ -58,6 +60,7 @@ namespace Perfumeria.Tests
         {
             var administrador = await _sitio.Administrador("panel@perfumeria.mx");
             await Sitio.Enviar(administrador, "/Agregaciones", "AgregarMarca", new() { ["NombreMarca"] = "Guerlain" }, archivo: "ImagenMarca");
+            await Sitio.Enviar(administrador, "/Agregaciones", "AgregarMarca", new() { ["NombreMarca"] = "Chanel" }, archivo: "ImagenMarca", nombreArchivo: "malo.svg");
 
             var inicio = await Sitio.Ver(administrador, "/Home_Administrador");
 
@@ -66,6 +69,7 @@ namespace Perfumeria.Tests
             Assert.Contains("href=\"/Inventario\"", inicio);
             var imagen = Regex.Match(inicio, "<img src=\"([^\"]+)\" alt=\"Guerlain\"").Groups[1].Value;
             Assert.Equal(System.Net.HttpStatusCode.OK, (await administrador.GetAsync(imagen)).StatusCode);
+            Assert.Contains("<li> Chanel</li>", inicio);
         }
 
         [Fact]
@@ -153,17 +157,21 @@ namespace Perfumeria.Tests
             var administrador = await _sitio.Administrador("perfil@perfumeria.mx");
             Assert.Contains("value=\"perfil@perfumeria.mx\"", await Sitio.Ver(administrador, "/Perfil_Admin"));
 
-            var respuesta = await Sitio.Enviar(administrador, "/Perfil_Admin", null, new()
+            var datos = new Dictionary<string, string>
             {
                 ["UsuarioActual.Nombre"] = "Carolina", ["UsuarioActual.Apellido_P"] = "Ruiz", ["UsuarioActual.Apellido_M"] = "Díaz",
                 ["UsuarioActual.Correo"] = "perfil@perfumeria.mx", ["UsuarioActual.Telefono"] = "3330001111"
-            }, archivo: "ImagenPerfil");
+            };
+            var respuesta = await Sitio.Enviar(administrador, "/Perfil_Admin", null, datos, archivo: "ImagenPerfil");
 
             Assert.Equal("/Perfil_Admin", Sitio.Destino(respuesta));
             var perfil = await Sitio.Ver(administrador, "/Perfil_Admin");
             Assert.Contains("¡Perfil actualizado exitosamente!", perfil);
             Assert.Contains("value=\"Carolina\"", perfil);
-            Assert.Matches("<img src=\"/img/[0-9a-f-]+\\.png\"", perfil);
+            var foto = Regex.Match(perfil, "<img src=\"(/img/[0-9a-f-]+\\.png)\"").Groups[1].Value;
+            Assert.NotEmpty(foto);
+            await Sitio.Enviar(administrador, "/Perfil_Admin", null, datos, archivo: "ImagenPerfil", nombreArchivo: "malo.html");
+            Assert.Contains($"<img src=\"{foto}\"", await Sitio.Ver(administrador, "/Perfil_Admin"));
             Assert.Equal("/Login", Sitio.Destino(await _sitio.Navegador().GetAsync("/Perfil_Admin")));
         }
     }

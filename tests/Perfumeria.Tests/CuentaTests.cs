@@ -84,7 +84,10 @@ namespace Perfumeria.Tests
             Assert.Equal("/Perfil_Usuario", Sitio.Destino(respuesta));
             var perfil = await Sitio.Ver(cliente, "/Perfil_Usuario");
             Assert.Contains("Anabel López · (333) 999-0000", perfil);
-            Assert.Contains("src=\"/imagenes/foto.png\"", perfil);
+            var foto = System.Text.RegularExpressions.Regex.Match(perfil, "src=\"(/imagenes/[0-9a-f-]+\\.png)\"").Groups[1].Value;
+            Assert.NotEmpty(foto);
+            await Sitio.Enviar(cliente, "/Perfil_Usuario", "EditarPerfil", new(), archivo: "Foto", nombreArchivo: "malo.html");
+            Assert.Contains($"src=\"{foto}\"", await Sitio.Ver(cliente, "/Perfil_Usuario"));
         }
 
         [Fact]

@@ -39,7 +39,7 @@ namespace Perfumeria.Tests
 
         // Abre la página, toma su token antiforgery y envía el formulario al handler como lo haría un navegador
         public static async Task<HttpResponseMessage> Enviar(HttpClient cliente, string url, string? handler,
-            Dictionary<string, string> campos, string? archivo = null)
+            Dictionary<string, string> campos, string? archivo = null, string nombreArchivo = "foto.png")
         {
             var html = await cliente.GetStringAsync(url);
             campos["__RequestVerificationToken"] = Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
@@ -52,7 +52,7 @@ namespace Perfumeria.Tests
             }
             if (archivo != null)
             {
-                formulario.Add(new ByteArrayContent(new byte[] { 137, 80, 78, 71 }), archivo, "foto.png");
+                formulario.Add(new ByteArrayContent(new byte[] { 137, 80, 78, 71 }), archivo, nombreArchivo);
             }
             var destino = handler == null ? url : url + (url.Contains('?') ? "&" : "?") + "handler=" + Uri.EscapeDataString(handler);
             return await cliente.PostAsync(destino, formulario);
