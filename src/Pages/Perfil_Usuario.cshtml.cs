@@ -356,10 +356,11 @@ namespace Perfumeria.Pages
         // obtener las direccion ppara mostrar en los campos
         public JsonResult OnGetObtenerDireccion(int id)
         {
+            int? idUsuario = HttpContext.Session.GetInt32("ID_Usuario");
             var dir = _context.Domicilio
                     .Include(d => d.Ciudad)      // 🔥 Cargar la ciudad
                         .ThenInclude(c => c.Estado) // 🔥 Cargar el estado de la ciudad
-                    .FirstOrDefault(d => d.Id_Domicilio == id);
+                    .FirstOrDefault(d => d.Id_Domicilio == id && d.ID_Usuario == idUsuario); // Solo las del usuario en sesión
 
             if (dir == null)
                 return new JsonResult(null);

@@ -167,7 +167,8 @@ namespace Perfumeria.Pages
 
         public IActionResult OnPostAumentarCantidad(int idDetalle)
         {
-            var detalle = _context.Detalle_Carrito.FirstOrDefault(d => d.ID_Detalle == idDetalle);
+            var idUsuario = HttpContext.Session.GetInt32("ID_Usuario"); // Solo las líneas del carrito propio
+            var detalle = _context.Detalle_Carrito.FirstOrDefault(d => d.ID_Detalle == idDetalle && _context.Carrito_Compras.Any(c => c.Id_Carrito == d.ID_Carrito && c.ID_Usuario == idUsuario));
             if (detalle != null)
             {
                 detalle.Cantidad += 1;
@@ -178,7 +179,8 @@ namespace Perfumeria.Pages
 
         public IActionResult OnPostDisminuirCantidad(int idDetalle)
         {
-            var detalle = _context.Detalle_Carrito.FirstOrDefault(d => d.ID_Detalle == idDetalle);
+            var idUsuario = HttpContext.Session.GetInt32("ID_Usuario"); // Solo las líneas del carrito propio
+            var detalle = _context.Detalle_Carrito.FirstOrDefault(d => d.ID_Detalle == idDetalle && _context.Carrito_Compras.Any(c => c.Id_Carrito == d.ID_Carrito && c.ID_Usuario == idUsuario));
             if (detalle != null && detalle.Cantidad > 1)
             {
                 detalle.Cantidad -= 1;
@@ -189,7 +191,8 @@ namespace Perfumeria.Pages
 
         public IActionResult OnPostEliminarProducto(int idDetalle)
         {
-            var detalle = _context.Detalle_Carrito.FirstOrDefault(d => d.ID_Detalle == idDetalle);
+            var idUsuario = HttpContext.Session.GetInt32("ID_Usuario"); // Solo las líneas del carrito propio
+            var detalle = _context.Detalle_Carrito.FirstOrDefault(d => d.ID_Detalle == idDetalle && _context.Carrito_Compras.Any(c => c.Id_Carrito == d.ID_Carrito && c.ID_Usuario == idUsuario));
             if (detalle != null)
             {
                 _context.Detalle_Carrito.Remove(detalle);

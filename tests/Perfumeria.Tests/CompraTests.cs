@@ -165,6 +165,12 @@ namespace Perfumeria.Tests
             await Sitio.Enviar(cliente, "/VerCarrito", "AumentarCantidad", new() { ["idDetalle"] = linea });
             await Sitio.Enviar(cliente, "/VerCarrito", "DisminuirCantidad", new() { ["idDetalle"] = linea });
             Assert.Contains("Sauvage · 2 × $1500.00", await Sitio.Ver(cliente, "/VerCarrito"));
+            var otro = await _tienda.Cliente("ajeno@correo.mx");
+            foreach (var handler in new[] { "DisminuirCantidad", "AumentarCantidad", "AumentarCantidad", "EliminarProducto" })
+            {
+                await Sitio.Enviar(otro, "/VerCarrito", handler, new() { ["idDetalle"] = linea });
+            }
+            Assert.Contains("Sauvage · 2 × $1500.00", await Sitio.Ver(cliente, "/VerCarrito"));
             await Sitio.Enviar(cliente, "/VerCarrito", "DisminuirCantidad", new() { ["idDetalle"] = linea });
             await Sitio.Enviar(cliente, "/VerCarrito", "DisminuirCantidad", new() { ["idDetalle"] = linea });
             Assert.Contains("Sauvage · 1 × $1500.00", await Sitio.Ver(cliente, "/VerCarrito"));

@@ -158,6 +158,7 @@ namespace Perfumeria.Tests
             var id = System.Text.RegularExpressions.Regex.Match(perfil, "<option value=\"(\\d+)\">Morelos 12, Centro</option>").Groups[1].Value;
 
             Assert.Contains("\"id_estado\":2,\"id_ciudad\":3,\"colonia\":\"Centro\"", await cliente.GetStringAsync($"/Perfil_Usuario?handler=ObtenerDireccion&id={id}"));
+            Assert.Equal("null", await _sitio.CreateClient().GetStringAsync($"/Perfil_Usuario?handler=ObtenerDireccion&id={id}"));
             Assert.Equal("[{\"id\":1,\"nombre\":\"Guadalajara\"},{\"id\":2,\"nombre\":\"Zapopan\"}]", await cliente.GetStringAsync("/Perfil_Usuario?handler=CiudadesPorEstado&estadoId=1"));
             await Sitio.Enviar(cliente, "/Perfil_Usuario", "GuardarDireccion", new()
             {
