@@ -34,8 +34,8 @@ namespace Perfumeria.Pages
             CategoriaId = categoriaId;
             NombreCategoria = nombreCategoria;
 
-            // Mantenemos el usuario duro (ID 1)
-            int idUsuario = 1;
+            // El usuario en sesión (sin sesión no hay carrito)
+            int? idUsuario = HttpContext.Session.GetInt32("ID_Usuario");
 
             // Busco el carrito activo del usuario actual
             var carrito = _context.Carrito_Compras.FirstOrDefault(c => c.ID_Usuario == idUsuario && c.Estado == "Abierto");

@@ -37,7 +37,7 @@ namespace Perfumeria.Pages
         public List<MetodosDePago> Metodo_de_Pago { get; set; }
         [BindProperty]public string IdsSeleccionados { get; set; }
 
-        public void OnGet(int? idProducto, string parte)
+        public IActionResult OnGet(int? idProducto, string parte)
         {
             var idUsuario = HttpContext.Session.GetInt32("ID_Usuario");
 
@@ -79,6 +79,7 @@ namespace Perfumeria.Pages
                 }
 
                 _context.SaveChanges();
+                return RedirectToPage("/VerCarrito", new { parte }); // Sin el producto en la URL, recargar no lo vuelve a agregar
             }
 
             CargarCarrito();
@@ -107,6 +108,7 @@ namespace Perfumeria.Pages
             }
 
             ViewData["ParteActual"] = parte ?? "1";
+            return Page();
         }
 
         public JsonResult OnGetCiudadesPorEstado(int estadoId)

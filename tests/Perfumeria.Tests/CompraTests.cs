@@ -99,6 +99,7 @@ namespace Perfumeria.Tests
             var inicio = await Sitio.Ver(cliente, "/Home_Usuario");
 
             Assert.Contains("<li>Sauvage · 1 × $1500.00</li>", inicio);
+            Assert.Contains("<li>Sauvage · 1 × $1500.00</li>", await Sitio.Ver(cliente, "/"));
             Assert.Contains("href=\"/VerCarrito\"", inicio);
             Assert.Contains(">Caballero</a>", inicio);
         }
@@ -150,7 +151,8 @@ namespace Perfumeria.Tests
             Assert.Contains("\"requireLogin\":true,\"redirect\":\"/Login\"", invitado);
             var destino = Sitio.Destino(await Sitio.IniciarSesion(cliente, "agrega@correo.mx", "contraseña123"));
             Assert.Equal($"/VerCarrito?idProducto={ids["Fahrenheit"]}", destino);
-            Assert.Contains("Fahrenheit · 1 × $1200.00", await Sitio.Ver(cliente, destino));
+            Assert.Equal("/VerCarrito", Sitio.Destino(await cliente.GetAsync(destino)));
+            Assert.Contains("Fahrenheit · 1 × $1200.00", await Sitio.Ver(cliente, "/VerCarrito"));
         }
 
         [Fact]
