@@ -118,6 +118,7 @@ namespace Perfumeria.Pages
 
     try
     {
+        var cantidad = int.Parse(TamañoML); // Antes de guardar la unidad, para no dejarla sin tamaño
         var unidad = new UnidadDeMedida
         {
             Tipo = UnidadTipo
@@ -130,7 +131,7 @@ namespace Perfumeria.Pages
         // Ahora puedes usar el ID generado para crear el Tamaño
         var tamaño = new Tamaño
         {
-            Cantidad = int.Parse(TamañoML),
+            Cantidad = cantidad,
             ID_Unidad = unidad.ID_Unidad
         };
 

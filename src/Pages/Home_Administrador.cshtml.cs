@@ -124,6 +124,12 @@ public async Task<IActionResult> OnPostAgregarCategoriaAsync(IFormFile ImagenCat
 
 public async Task<IActionResult> OnPostAgregarUnidadAsync(string UnidadTipo, string TamañoML)
 {
+    if (!int.TryParse(TamañoML, out var cantidad))
+    {
+        ModelState.AddModelError("", "El tamaño debe ser un número entero.");
+        return Page();
+    }
+
     // 1. Crear y guardar la unidad de medida
     var unidad = new UnidadDeMedida
     {
@@ -136,7 +142,7 @@ public async Task<IActionResult> OnPostAgregarUnidadAsync(string UnidadTipo, str
     // 2. Crear el tamaño con el ID de la unidad recién creada
     var tamaño = new Tamaño
     {
-        Cantidad = int.Parse(TamañoML),
+        Cantidad = cantidad,
         ID_Unidad = unidad.ID_Unidad
     };
     _context.Tamaño.Add(tamaño);

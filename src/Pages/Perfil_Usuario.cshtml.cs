@@ -337,10 +337,15 @@ namespace Perfumeria.Pages
             {
                 return RedirectToPage();
             }
-            dir.ID_Ciudad = int.Parse(DomicilioCiudad);   // Guardamos el ID
+            if (!int.TryParse(DomicilioCiudad, out var idCiudad) || !int.TryParse(DomicilioNumeroExt, out var numeroExt))
+            {
+                ModelState.AddModelError(string.Empty, "Elige la ciudad y escribe el número exterior con cifras.");
+                return Page();
+            }
+            dir.ID_Ciudad = idCiudad;   // Guardamos el ID
             dir.Colonia = DomicilioColonia;
             dir.Calle = DomicilioCalle;
-            dir.Numero_Ext = int.Parse(DomicilioNumeroExt);
+            dir.Numero_Ext = numeroExt;
             dir.Codigo_Postal = DomicilioCP;
             dir.Referencias_Adicionales = DomicilioReferencias;
 

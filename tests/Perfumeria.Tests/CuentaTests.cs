@@ -160,6 +160,8 @@ namespace Perfumeria.Tests
             Assert.Contains("\"id_estado\":2,\"id_ciudad\":3,\"colonia\":\"Centro\"", await cliente.GetStringAsync($"/Perfil_Usuario?handler=ObtenerDireccion&id={id}"));
             Assert.Equal("null", await _sitio.CreateClient().GetStringAsync($"/Perfil_Usuario?handler=ObtenerDireccion&id={id}"));
             Assert.Equal("[{\"id\":1,\"nombre\":\"Guadalajara\"},{\"id\":2,\"nombre\":\"Zapopan\"}]", await cliente.GetStringAsync("/Perfil_Usuario?handler=CiudadesPorEstado&estadoId=1"));
+            Assert.Contains("Elige la ciudad y escribe el número exterior con cifras.", await Sitio.Texto(await Sitio.Enviar(cliente, "/Perfil_Usuario", "GuardarDireccion",
+                new() { ["Id_Domicilio"] = id, ["DomicilioCiudad"] = "2", ["DomicilioNumeroExt"] = "S/N" })));
             await Sitio.Enviar(cliente, "/Perfil_Usuario", "GuardarDireccion", new()
             {
                 ["Id_Domicilio"] = id, ["DomicilioCiudad"] = "2", ["DomicilioColonia"] = "Providencia", ["DomicilioCalle"] = "Américas",
