@@ -152,8 +152,7 @@ public async Task<IActionResult> OnPostAgregarUnidadAsync(string UnidadTipo, str
 }
 private async Task<string?> GuardarImagenAsync(IFormFile imagen)
 {
-    // Solo imágenes: un .html o .svg en wwwroot se serviría como contenido activo
-    if (imagen == null || imagen.Length == 0 || Path.GetExtension(imagen.FileName).ToLowerInvariant() is not (".jpg" or ".jpeg" or ".png" or ".gif" or ".webp"))
+    if (imagen == null || imagen.Length == 0 || !Imagen.EsImagen(imagen.FileName))
         return null;
 
     var nombreArchivo = Guid.NewGuid().ToString() + Path.GetExtension(imagen.FileName);

@@ -55,8 +55,7 @@ namespace Perfumeria.Pages
             usuarioBD.Correo = UsuarioActual.Correo;
             usuarioBD.Telefono = UsuarioActual.Telefono;
 
-            // Solo imágenes: un .html o .svg en wwwroot se serviría como contenido activo
-            if (ImagenPerfil != null && ImagenPerfil.Length > 0 && Path.GetExtension(ImagenPerfil.FileName).ToLowerInvariant() is (".jpg" or ".jpeg" or ".png" or ".gif" or ".webp"))
+            if (ImagenPerfil != null && ImagenPerfil.Length > 0 && Imagen.EsImagen(ImagenPerfil.FileName))
             {
                 string nombreArchivo = Guid.NewGuid().ToString() + Path.GetExtension(ImagenPerfil.FileName);
                 string rutaGuardado = Path.Combine("wwwroot/img", nombreArchivo);

@@ -283,7 +283,7 @@ namespace Perfumeria.Pages
             }
 
             // Procesar imagen si viene (solo imágenes, con un nombre nuevo que no pise la de otro usuario)
-            if (Foto != null && Path.GetExtension(Foto.FileName).ToLowerInvariant() is (".jpg" or ".jpeg" or ".png" or ".gif" or ".webp"))
+            if (Foto != null && Imagen.EsImagen(Foto.FileName))
             {
                 var fileName = Guid.NewGuid().ToString() + Path.GetExtension(Foto.FileName);
                 var folder = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "imagenes");

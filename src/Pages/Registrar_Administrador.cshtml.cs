@@ -45,8 +45,7 @@ namespace Perfumeria.Pages
             }
 
             string ruta = null;
-            // Solo imágenes: un .html o .svg en wwwroot se serviría como contenido activo
-            if (ImagenRegistro != null && ImagenRegistro.Length > 0 && Path.GetExtension(ImagenRegistro.FileName).ToLowerInvariant() is (".jpg" or ".jpeg" or ".png" or ".gif" or ".webp"))
+            if (ImagenRegistro != null && ImagenRegistro.Length > 0 && Imagen.EsImagen(ImagenRegistro.FileName))
             {
                 var nombreArchivo = Guid.NewGuid().ToString() + Path.GetExtension(ImagenRegistro.FileName);
                 var rutaCompleta = Path.Combine("wwwroot/img", nombreArchivo);
