@@ -167,10 +167,16 @@ namespace Perfumeria.Pages
             }
         }
 
+        // Una línea solo si es del carrito del usuario en sesión
+        private Detalle_Carrito? DetallePropio(int idDetalle)
+        {
+            var idUsuario = HttpContext.Session.GetInt32("ID_Usuario");
+            return _context.Detalle_Carrito.FirstOrDefault(d => d.ID_Detalle == idDetalle && _context.Carrito_Compras.Any(c => c.Id_Carrito == d.ID_Carrito && c.ID_Usuario == idUsuario));
+        }
+
         public IActionResult OnPostAumentarCantidad(int idDetalle)
         {
-            var idUsuario = HttpContext.Session.GetInt32("ID_Usuario"); // Solo las líneas del carrito propio
-            var detalle = _context.Detalle_Carrito.FirstOrDefault(d => d.ID_Detalle == idDetalle && _context.Carrito_Compras.Any(c => c.Id_Carrito == d.ID_Carrito && c.ID_Usuario == idUsuario));
+            var detalle = DetallePropio(idDetalle);
             if (detalle != null)
             {
                 detalle.Cantidad += 1;
@@ -181,8 +187,7 @@ namespace Perfumeria.Pages
 
         public IActionResult OnPostDisminuirCantidad(int idDetalle)
         {
-            var idUsuario = HttpContext.Session.GetInt32("ID_Usuario"); // Solo las líneas del carrito propio
-            var detalle = _context.Detalle_Carrito.FirstOrDefault(d => d.ID_Detalle == idDetalle && _context.Carrito_Compras.Any(c => c.Id_Carrito == d.ID_Carrito && c.ID_Usuario == idUsuario));
+            var detalle = DetallePropio(idDetalle);
             if (detalle != null && detalle.Cantidad > 1)
             {
                 detalle.Cantidad -= 1;
@@ -193,8 +198,7 @@ namespace Perfumeria.Pages
 
         public IActionResult OnPostEliminarProducto(int idDetalle)
         {
-            var idUsuario = HttpContext.Session.GetInt32("ID_Usuario"); // Solo las líneas del carrito propio
-            var detalle = _context.Detalle_Carrito.FirstOrDefault(d => d.ID_Detalle == idDetalle && _context.Carrito_Compras.Any(c => c.Id_Carrito == d.ID_Carrito && c.ID_Usuario == idUsuario));
+            var detalle = DetallePropio(idDetalle);
             if (detalle != null)
             {
                 _context.Detalle_Carrito.Remove(detalle);
